@@ -1,0 +1,27 @@
+/*
+ * Reads one manifest resource into the static BINARY byte array once, when ResourceBlob is first
+ * used. The resource name is the executing assembly's simple name written twice, so an assembly
+ * named A reads resource "AA".
+ */
+using System.Reflection;
+
+namespace AssemblyLoader
+{
+  internal sealed class ResourceBlob
+  {
+    internal static readonly byte[] BINARY;
+
+    static ResourceBlob()
+    {
+      if (ResourceBlob.BINARY != null)
+        return;
+      var executingAssembly = Assembly.GetExecutingAssembly();
+      var manifestResourceStream = executingAssembly.GetManifestResourceStream(executingAssembly.GetName().Name + executingAssembly.GetName().Name);
+      ResourceBlob.BINARY = StreamHelper.ReadFully(manifestResourceStream);
+    }
+
+    public ResourceBlob()
+    {
+    }
+  }
+}
