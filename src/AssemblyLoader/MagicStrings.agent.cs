@@ -1,7 +1,8 @@
 /*
  * Reads one manifest resource into the static BINARY byte array once, when ResourceBlob is first
  * used. The resource name is the executing assembly's simple name written twice, so an assembly
- * named A reads resource "AA".
+ * named A reads resource "AA". Here that resource is an empty placeholder, and GetString stands in
+ * for the string table.
  */
 using System.Reflection;
 
@@ -22,6 +23,14 @@ namespace AssemblyLoader
 
     public ResourceBlob()
     {
+    }
+
+    /// <summary>
+    /// Stand-in: the string table in BINARY is not shipped, so the text only names its offset.
+    /// </summary>
+    internal static string GetString(int offset)
+    {
+      return "#" + offset;
     }
   }
 }

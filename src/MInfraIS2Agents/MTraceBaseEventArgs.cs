@@ -8,7 +8,7 @@ namespace MInfraIS2Agents
 {
   public sealed class MTraceBaseEventArgs
   {
-    internal readonly string Message;
+    public readonly string Message;
 
     [System.Diagnostics.DebuggerNonUserCode]
     public MTraceBaseEventArgs(string traceEntry)
