@@ -256,26 +256,29 @@ namespace MInfraIS2Agents.Tests
             Assert.Equal(AgentState.NONE, this.State);
         }
 
-        [Fact]
-        public void AFailingHookBlocksEveryTransition()
+        private void AssertEveryTransitionFails(ScanParams p)
         {
-            this.context.Hooks = AgentReturn.ERROR_FAIL_AGENT_EXCEPTION;
-            var p = new ScanParams("blocked", this.context);
             Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Init());
             Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Start(new AgentPrio(2), p));
             Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Pause());
             Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Resume());
             Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Abort());
             Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Cleanup());
+        }
+
+        [Fact]
+        public void AFailingHookBlocksEveryTransition()
+        {
+            this.context.Hooks = AgentReturn.ERROR_FAIL_AGENT_EXCEPTION;
+            var p = new ScanParams("blocked", this.context);
+            this.AssertEveryTransitionFails(p);
             Assert.Equal(AgentState.NONE, this.State);
             Assert.False(p.Started.WaitOne(200));
 
             this.context.Hooks = AgentReturn.SUCCESS;
             this.StartScanner(p);
             this.context.Hooks = AgentReturn.ERROR_FAIL_AGENT_EXCEPTION;
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Pause());
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Abort());
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Cleanup());
+            this.AssertEveryTransitionFails(p);
             Assert.Equal(AgentState.ACTIVE, this.State);
             Assert.True(p.Thread.IsAlive);
             this.context.Hooks = AgentReturn.SUCCESS;
@@ -287,12 +290,7 @@ namespace MInfraIS2Agents.Tests
         {
             this.context.Dispose();
             var p = new ScanParams("disposed", this.context);
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Init());
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Start(new AgentPrio(2), p));
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Pause());
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Resume());
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Abort());
-            Assert.Equal(AgentReturn.ERROR_FAIL_AGENT_EXCEPTION, this.context.Cleanup());
+            this.AssertEveryTransitionFails(p);
             Assert.False(this.context.ForceRefresh(1000));
             this.context.ChangePrio(new AgentPrio(3));
             Assert.Null(this.agent.Prio);
