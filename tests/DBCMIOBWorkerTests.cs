@@ -76,7 +76,12 @@ namespace MInfraIS2Agents.Tests
             Assert.Contains("<DeviceID>dev1</DeviceID>", saved);
             Assert.Contains("<Address>00-11-22-33-44-55</Address>", saved);
 
-            this.db.CleanUp();
+            using (var trace = new TraceCapture())
+            {
+                this.worker.TA_IPMac4IPIterateListWriteData("10.0.0.9", Label, (ref CMIOB_IPMac obj, out bool toContinue) => toContinue = true);
+                this.db.CleanUp();
+                Assert.Equal(new[] { "worker: test, IPMac4IPIterateList, key(10.0.0.9) no result", "MiobManagerProxy (worker test): all records removed" }, trace.Messages);
+            }
             Assert.Empty(this.db.GetCMIOB_AdapterList());
             this.worker.StopManagMIOBs();
             Assert.False(this.worker.IsInited());
