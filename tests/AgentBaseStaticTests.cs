@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 using Fendavel.MInfraIS2;
 using Fendavel.MInfraIS2.Info;
 using MInfraIS2Core;
@@ -23,6 +24,14 @@ namespace MInfraIS2Agents.Tests
         }
 
         private sealed class Callback : ITestCallback
+        {
+        }
+
+        private interface IConcurrentCallback
+        {
+        }
+
+        private sealed class ConcurrentCallback : IConcurrentCallback
         {
         }
 
@@ -94,6 +103,40 @@ namespace MInfraIS2Agents.Tests
             Assert.Empty(AgentBaseStatic.GetMyCallbacks<ITestCallback>(agentA));
             Assert.Equal(new ITestCallback[] { callback }, AgentBaseStatic.GetAllCallbacks<ITestCallback>());
             AgentBaseStatic.ClearCallbacks<ITestCallback>(agentB);
+        }
+
+        [Fact]
+        public void CallbackRegistryStaysConsistentWhileAnotherThreadRegistersAndClears()
+        {
+            object shared = new object();
+            Exception failure = null;
+            var writer = new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 3000; i++)
+                    {
+                        object agent = new object();
+                        AgentBaseStatic.SetContractCallback<IConcurrentCallback>(new ConcurrentCallback(), shared);
+                        AgentBaseStatic.SetContractCallback<IConcurrentCallback>(new ConcurrentCallback(), agent);
+                        AgentBaseStatic.ClearCallbacks<IConcurrentCallback>(agent);
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            writer.Start();
+            while (writer.IsAlive)
+            {
+                AgentBaseStatic.GetAllCallbacks<IConcurrentCallback>();
+                AgentBaseStatic.GetMyCallbacks<IConcurrentCallback>(shared);
+            }
+            Assert.Null(failure);
+            Assert.Equal(3000, AgentBaseStatic.GetMyCallbacks<IConcurrentCallback>(shared).Count);
+            Assert.Equal(3000, AgentBaseStatic.GetAllCallbacks<IConcurrentCallback>().Count);
+            AgentBaseStatic.ClearCallbacks<IConcurrentCallback>(shared);
         }
 
         [Fact]

@@ -95,6 +95,7 @@ namespace MInfraIS2Agents.Tests
     public sealed class TestScanContext : ScanContextBase<TestScanner, ScanParams, ITestScanCallback>
     {
         public AgentReturn Hooks = AgentReturn.SUCCESS;
+        public Action Disposing;
 
         public TestScanContext(TestMainAgent mainAgent) : base(mainAgent, "caller")
         {
@@ -110,6 +111,12 @@ namespace MInfraIS2Agents.Tests
         protected override AgentReturn OnResume(ScanParams startParams) => this.Hooks;
         protected override AgentReturn OnAbort() => this.Hooks;
         protected override AgentReturn OnCleanup() => this.Hooks;
+
+        protected override void OnDispose()
+        {
+            if (this.Disposing != null)
+                this.Disposing();
+        }
     }
 
     /// <summary>
@@ -297,6 +304,26 @@ namespace MInfraIS2Agents.Tests
             var active = new StateChange { actState = AgentState.ACTIVE };
             Assert.Equal(AgentState.ACTIVE, this.context.GetAlive(active).actState);
             Assert.False(p.Started.WaitOne(200));
+        }
+
+        [Fact]
+        public void AScannerEndingWhileDisposeHoldsTheLockDoesNotReachTheReleasedAgent()
+        {
+            var p = this.StartScanner(new ScanParams("ending", this.context) { IgnoreAbort = true });
+            // The scanner ends inside Dispose, so its report waits on the lock that Dispose holds.
+            this.context.Disposing = () =>
+            {
+                p.Release.Set();
+                Assert.True(p.Thread.Join(30000));
+                Thread.Sleep(300);
+            };
+            // The late report is traced as arriving after Dispose instead of reaching the released
+            // main agent.
+            using (var trace = new TraceCapture())
+            {
+                this.context.Dispose();
+                WaitUntil(() => trace.Contains("#3339"));
+            }
         }
 
         [Fact]

@@ -25,10 +25,12 @@ namespace AssemblyLoader
       {
         if (name != manifestResourceNames[index])
           continue;
-        var manifestResourceStream = executingAssembly.GetManifestResourceStream(name);
-        var buffer = StreamHelper.ReadFully(manifestResourceStream);
-        // The loop breaks after the first match, so at most one assembly is loaded.
-        Bootstrapper.resources = Assembly.Load(buffer);
+        using (var manifestResourceStream = executingAssembly.GetManifestResourceStream(name))
+        {
+          var buffer = StreamHelper.ReadFully(manifestResourceStream);
+          // The loop breaks after the first match, so at most one assembly is loaded.
+          Bootstrapper.resources = Assembly.Load(buffer);
+        }
         break;
       }
     }

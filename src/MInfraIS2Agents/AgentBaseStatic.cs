@@ -2,7 +2,7 @@
  * Holds process-wide static registries for agents. Session IDs are grouped by AgentType and by
  * management Type, and callback lists are keyed first by callback interface type and then by the
  * registering agent object. The Add and Remove methods lock mAgentTypeDict for both ID
- * dictionaries and return list counts. SetContractCallback locks mCallbackDict. CleanupAgent calls
+ * dictionaries and return list counts. The callback methods lock mCallbackDict. CleanupAgent calls
  * Cleanup on an agent and swallows WCF communication failures, and GetStatistics traces every
  * registered session ID.
  */
@@ -176,16 +176,19 @@ namespace MInfraIS2Agents
     public static void ClearCallbacks<IContractCallback>(object callingAgent)
     {
       Type key = typeof (IContractCallback);
-      if (AgentBaseStatic.mCallbackDict.ContainsKey(key))
+      lock (AgentBaseStatic.mCallbackDict)
       {
-        Dictionary<object, CallbackEntry> dictionary = AgentBaseStatic.mCallbackDict[key];
-        if (dictionary.ContainsKey(callingAgent))
+        if (AgentBaseStatic.mCallbackDict.ContainsKey(key))
         {
-          CallbackEntry mycallbackInfo = dictionary[callingAgent];
-          List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
-          mcallback.Clear();
-          dictionary.Remove(callingAgent);
-          mycallbackInfo.Callbacks = (object) null;
+          Dictionary<object, CallbackEntry> dictionary = AgentBaseStatic.mCallbackDict[key];
+          if (dictionary.ContainsKey(callingAgent))
+          {
+            CallbackEntry mycallbackInfo = dictionary[callingAgent];
+            List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
+            mcallback.Clear();
+            dictionary.Remove(callingAgent);
+            mycallbackInfo.Callbacks = (object) null;
+          }
         }
       }
     }
@@ -197,15 +200,18 @@ namespace MInfraIS2Agents
     public static List<IContractCallback> GetMyCallbacks<IContractCallback>(object callingAgent)
     {
       List<IContractCallback> contractCallbackList = (List<IContractCallback>) null;
-      if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))
+      lock (AgentBaseStatic.mCallbackDict)
       {
-        contractCallbackList = new List<IContractCallback>();
-        Dictionary<object, CallbackEntry> dictionary = AgentBaseStatic.mCallbackDict[typeof (IContractCallback)];
-        if (dictionary.ContainsKey(callingAgent))
+        if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))
         {
-          List<IContractCallback> mcallback = (List<IContractCallback>) dictionary[callingAgent].Callbacks;
-          foreach (IContractCallback contractCallback in mcallback)
-            contractCallbackList.Add(contractCallback);
+          contractCallbackList = new List<IContractCallback>();
+          Dictionary<object, CallbackEntry> dictionary = AgentBaseStatic.mCallbackDict[typeof (IContractCallback)];
+          if (dictionary.ContainsKey(callingAgent))
+          {
+            List<IContractCallback> mcallback = (List<IContractCallback>) dictionary[callingAgent].Callbacks;
+            foreach (IContractCallback contractCallback in mcallback)
+              contractCallbackList.Add(contractCallback);
+          }
         }
       }
       return contractCallbackList;
@@ -218,14 +224,17 @@ namespace MInfraIS2Agents
     public static List<IContractCallback> GetAllCallbacks<IContractCallback>()
     {
       List<IContractCallback> contractCallbackList = (List<IContractCallback>) null;
-      if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))
+      lock (AgentBaseStatic.mCallbackDict)
       {
-        contractCallbackList = new List<IContractCallback>();
-        foreach (CallbackEntry mycallbackInfo in AgentBaseStatic.mCallbackDict[typeof (IContractCallback)].Values)
+        if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))
         {
-          List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
-          foreach (IContractCallback contractCallback in mcallback)
-            contractCallbackList.Add(contractCallback);
+          contractCallbackList = new List<IContractCallback>();
+          foreach (CallbackEntry mycallbackInfo in AgentBaseStatic.mCallbackDict[typeof (IContractCallback)].Values)
+          {
+            List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
+            foreach (IContractCallback contractCallback in mcallback)
+              contractCallbackList.Add(contractCallback);
+          }
         }
       }
       return contractCallbackList;

@@ -229,7 +229,7 @@ namespace MInfraIS2Agents
             }
             catch (Exception e)
             {
-                OutputMsg(e, string.Format("#009", AdapterDeviceID));
+                OutputMsg(e, string.Format("#009: {0}", AdapterDeviceID));
                 // Rethrows after logging, so callers get the exception rather than an empty
                 // result.
                 throw (e);

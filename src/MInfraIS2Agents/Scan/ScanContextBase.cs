@@ -203,12 +203,14 @@ namespace MInfraIS2Agents.Scan
 
     /// <summary>
     /// The first trace reads the state before waiting on the lock, so the state logged there may
-    /// differ from the one logged inside it.
+    /// differ from the one logged inside it. It reads a copy of the main agent, which a concurrent
+    /// Dispose can release before setting _disposed.
     /// </summary>
     public AgentReturn Cleanup()
     {
-      if (!this._disposed)
-        this.Trace(ResourceBlob.GetString(167) + this.mainAgent.GetState().actState);
+      IAgentBaseMainProtected<C> agent = this.mainAgent;
+      if (!this._disposed && agent != null)
+        this.Trace(ResourceBlob.GetString(167) + agent.GetState().actState);
       AgentReturn agentReturn = AgentReturn.ERROR_FAIL_AGENT_EXCEPTION;
       Monitor.Enter(this.mStateLocker);
       try
@@ -562,7 +564,7 @@ namespace MInfraIS2Agents.Scan
         try
         {
           this.CleanupAbortTimer();
-          if (AgentState.ABORTING == this.mainAgent.GetState().actState)
+          if (!this._disposed && AgentState.ABORTING == this.mainAgent.GetState().actState)
           {
             if (this.mAllowThreadAbortOnScanner)
             {
@@ -708,7 +710,10 @@ namespace MInfraIS2Agents.Scan
         try
         {
           this.CleanupAbortTimer();
-          if (e.Message == 0)
+          // Dispose may have run while this waited for the lock.
+          if (this._disposed)
+            this.Trace(string.Format(ResourceBlob.GetString(3339), e.Message.ToString()));
+          else if (e.Message == 0)
           {
             if (AgentState.ABORTING == this.MainAgent.GetState().actState)
             {
