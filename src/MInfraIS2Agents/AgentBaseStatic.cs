@@ -122,11 +122,8 @@ namespace MInfraIS2Agents
       IContractCallback callback,
       object callingAgent)
     {
-      IContractCallback contractCallback = callback;
       Type key = typeof (IContractCallback);
-      Dictionary<Type, Dictionary<object, CallbackEntry>> mcallbackDict;
-      Monitor.Enter(mcallbackDict = AgentBaseStatic.mCallbackDict);
-      try
+      lock (AgentBaseStatic.mCallbackDict)
       {
         Dictionary<object, CallbackEntry> dictionary;
         if (AgentBaseStatic.mCallbackDict.ContainsKey(key))
@@ -140,33 +137,26 @@ namespace MInfraIS2Agents
             List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
             if (!mcallback.Contains(callback))
               mcallback.Add(callback);
-            contractCallback = callback;
           }
           else
           {
             List<IContractCallback> contractCallbackList = new List<IContractCallback>();
-            CallbackEntry mycallbackInfo = new CallbackEntry((object) contractCallbackList, callingAgent);
+            CallbackEntry mycallbackInfo = new CallbackEntry(contractCallbackList, callingAgent);
             contractCallbackList.Add(callback);
             dictionary.Add(callingAgent, mycallbackInfo);
-            contractCallback = callback;
           }
         }
         else
         {
           List<IContractCallback> contractCallbackList = new List<IContractCallback>();
-          CallbackEntry mycallbackInfo = new CallbackEntry((object) contractCallbackList, callingAgent);
+          CallbackEntry mycallbackInfo = new CallbackEntry(contractCallbackList, callingAgent);
           contractCallbackList.Add(callback);
           dictionary = new Dictionary<object, CallbackEntry>();
           dictionary.Add(callingAgent, mycallbackInfo);
           AgentBaseStatic.mCallbackDict.Add(key, dictionary);
-          contractCallback = callback;
         }
       }
-      finally
-      {
-        Monitor.Exit(mcallbackDict);
-      }
-      return contractCallback;
+      return callback;
     }
 
     /// <summary>
@@ -187,7 +177,7 @@ namespace MInfraIS2Agents
             List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
             mcallback.Clear();
             dictionary.Remove(callingAgent);
-            mycallbackInfo.Callbacks = (object) null;
+            mycallbackInfo.Callbacks = null;
           }
         }
       }
@@ -199,7 +189,7 @@ namespace MInfraIS2Agents
     /// </summary>
     public static List<IContractCallback> GetMyCallbacks<IContractCallback>(object callingAgent)
     {
-      List<IContractCallback> contractCallbackList = (List<IContractCallback>) null;
+      List<IContractCallback> contractCallbackList = null;
       lock (AgentBaseStatic.mCallbackDict)
       {
         if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))
@@ -223,7 +213,7 @@ namespace MInfraIS2Agents
     /// </summary>
     public static List<IContractCallback> GetAllCallbacks<IContractCallback>()
     {
-      List<IContractCallback> contractCallbackList = (List<IContractCallback>) null;
+      List<IContractCallback> contractCallbackList = null;
       lock (AgentBaseStatic.mCallbackDict)
       {
         if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))

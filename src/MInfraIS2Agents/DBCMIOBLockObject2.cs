@@ -31,7 +31,6 @@ namespace MInfraIS2Agents
 
         internal DBCMIOBLockObject2(string objectKey, string caller)
         {
-            objectGuidStr = string.Empty;
             callerStr = caller;
             this.objectGuidStr = objectKey;
         }
@@ -121,8 +120,6 @@ namespace MInfraIS2Agents
 
         internal static void ReleaseObject(string objectGuid, string caller)
         {
-            string objectGuidStr = objectGuid.ToString();
-
             try
             {
                 Object tempDbo;
@@ -242,7 +239,7 @@ namespace MInfraIS2Agents
         [Conditional("DEBUG_OUT")]
         static void OutputMsg(Exception e, string note)
         {
-            OutputMsg("Error: " + note.ToString() + " , details: " + System.Environment.NewLine + e.ToString());
+            OutputMsg("Error: " + note + " , details: " + System.Environment.NewLine + e.ToString());
         }
 
 

@@ -14,7 +14,7 @@ namespace MInfraIS2Agents
     public static void Trace(string str)
     {
       if (MTraceBase.MTraceBaseEvent != null)
-        MTraceBase.MTraceBaseEvent((object) new object(), new MTraceBaseEventArgs(str));
+        MTraceBase.MTraceBaseEvent(new object(), new MTraceBaseEventArgs(str));
       else
         OutputHelper.WriteLine(str);
     }

@@ -147,7 +147,7 @@ namespace MInfraIS2Agents.Scan
     /// </summary>
     public void FreeExternalReferences()
     {
-      this.mainAgent = default (IAgentBaseMainProtected<C>);
+      this.mainAgent = null;
     }
 
     /// <summary>
@@ -532,18 +532,15 @@ namespace MInfraIS2Agents.Scan
     /// </summary>
     private void SetupAgentThread(P e)
     {
-      string str1 = "ScanningThread";
-      string str2 = e.Label != null ? e.Label : "(null)";
-      string str3 = str1 + str2;
-      this.mThreadScanner = (ThreadScannerBase) new T();
+      this.mThreadScanner = new T();
       this.mAbortMutex = new AutoResetEvent(false);
       this.mWorkFinishedMutex = new AutoResetEvent(false);
       this.mForceRefreshMutex = new AutoResetEvent(false);
       this.mThreadScanner.ScannerMessage += new GenericEventHandler<ThreadScannerBase.MessageEventArgs>(this.OnScannerFinished);
       this.mThreadAgent = new Thread(new ParameterizedThreadStart(this.mThreadScanner.ThreadMain));
-      this.mThreadAgent.Name = str3;
+      this.mThreadAgent.Name = "ScanningThread" + (e.Label != null ? e.Label : "(null)");
       this.mThreadAgent.IsBackground = true;
-      this.mThreadAgent.Start((object) e);
+      this.mThreadAgent.Start(e);
     }
 
     /// <summary>
@@ -555,7 +552,7 @@ namespace MInfraIS2Agents.Scan
     {
       if (this._disposed)
       {
-        this.Trace(string.Format(ResourceBlob.GetString(1492), new object[0]));
+        this.Trace(string.Format(ResourceBlob.GetString(1492)));
       }
       else
       {
@@ -592,11 +589,10 @@ namespace MInfraIS2Agents.Scan
     /// </summary>
     private void CleanupAgentThread()
     {
-      bool flag;
+      bool flag = false;
       this.Trace("Cleanup entered!");
-      flag = false;
       if (this.mAbortMutex != null && this.mWorkFinishedMutex != null)
-        flag = WaitHandle.SignalAndWait((WaitHandle) this.mAbortMutex, (WaitHandle) this.mWorkFinishedMutex, this.mainAgent.GetAbortTimeout(), false);
+        flag = WaitHandle.SignalAndWait(this.mAbortMutex, this.mWorkFinishedMutex, this.mainAgent.GetAbortTimeout(), false);
       else
         this.Trace("CleanupAgentThread: SignalAndWait mAbortMutex, mWorkFinishedMutex");
       if (!flag)
@@ -622,7 +618,7 @@ namespace MInfraIS2Agents.Scan
       if (e)
       {
         int abortTimeout = this.mainAgent.GetAbortTimeout();
-        this.mAbortTimer = new Timer((double) abortTimeout);
+        this.mAbortTimer = new Timer(abortTimeout);
         this.mAbortTimer.Elapsed += new ElapsedEventHandler(this.OnAbortTimerElapsed);
         this.mAbortTimer.AutoReset = false;
         this.mAbortTimer.Enabled = true;
@@ -673,22 +669,22 @@ namespace MInfraIS2Agents.Scan
       if (this.mAbortMutex != null)
       {
         this.mAbortMutex.Close();
-        this.mAbortMutex = (AutoResetEvent) null;
+        this.mAbortMutex = null;
       }
       if (this.mForceRefreshMutex != null)
       {
         this.mForceRefreshMutex.Close();
-        this.mForceRefreshMutex = (AutoResetEvent) null;
+        this.mForceRefreshMutex = null;
       }
       if (this.mWorkFinishedMutex != null)
       {
         this.mWorkFinishedMutex.Close();
-        this.mWorkFinishedMutex = (AutoResetEvent) null;
+        this.mWorkFinishedMutex = null;
       }
       if (this.mThreadScanner != null)
         this.mThreadScanner.ScannerMessage -= new GenericEventHandler<ThreadScannerBase.MessageEventArgs>(this.OnScannerFinished);
-      this.mThreadAgent = (Thread) null;
-      this.mThreadScanner = (ThreadScannerBase) null;
+      this.mThreadAgent = null;
+      this.mThreadScanner = null;
       this.CleanupAbortTimer();
       this.OnWorkFinished();
     }
@@ -748,7 +744,7 @@ namespace MInfraIS2Agents.Scan
         this.mAbortTimer.Enabled = false;
         this.mAbortTimer.Elapsed -= new ElapsedEventHandler(this.OnAbortTimerElapsed);
         this.mAbortTimer.Dispose();
-        this.mAbortTimer = (Timer) null;
+        this.mAbortTimer = null;
       }
     }
 
