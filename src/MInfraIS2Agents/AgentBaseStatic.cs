@@ -44,15 +44,15 @@ namespace MInfraIS2Agents
       int count = 0;
       lock (AgentBaseStatic.mAgentTypeDict)
       {
-        List<string> stringList;
-        AgentBaseStatic.mAgentTypeDict.TryGetValue(AgentType, out stringList);
-        if (stringList == null)
+        List<string> sessionIDs;
+        AgentBaseStatic.mAgentTypeDict.TryGetValue(AgentType, out sessionIDs);
+        if (sessionIDs == null)
         {
-          stringList = new List<string>();
-          AgentBaseStatic.mAgentTypeDict.Add(AgentType, stringList);
+          sessionIDs = new List<string>();
+          AgentBaseStatic.mAgentTypeDict.Add(AgentType, sessionIDs);
         }
-        stringList.Add(agent.GetSessionID());
-        count = stringList.Count;
+        sessionIDs.Add(agent.GetSessionID());
+        count = sessionIDs.Count;
       }
       return count;
     }
@@ -67,11 +67,11 @@ namespace MInfraIS2Agents
       int count = 0;
       lock (AgentBaseStatic.mAgentTypeDict)
       {
-        List<string> stringList;
-        if (AgentBaseStatic.mAgentTypeDict.TryGetValue(AgentType, out stringList))
+        List<string> sessionIDs;
+        if (AgentBaseStatic.mAgentTypeDict.TryGetValue(AgentType, out sessionIDs))
         {
-          count = stringList.Count;
-          stringList.Remove(agent.GetSessionID());
+          count = sessionIDs.Count;
+          sessionIDs.Remove(agent.GetSessionID());
         }
       }
       return count;
@@ -85,15 +85,15 @@ namespace MInfraIS2Agents
       int count = 0;
       lock (AgentBaseStatic.mAgentTypeDict)
       {
-        List<string> stringList;
-        AgentBaseStatic.mMgmtTypeDict.TryGetValue(Type, out stringList);
-        if (stringList == null)
+        List<string> sessionIDs;
+        AgentBaseStatic.mMgmtTypeDict.TryGetValue(Type, out sessionIDs);
+        if (sessionIDs == null)
         {
-          stringList = new List<string>();
-          AgentBaseStatic.mMgmtTypeDict.Add(Type, stringList);
+          sessionIDs = new List<string>();
+          AgentBaseStatic.mMgmtTypeDict.Add(Type, sessionIDs);
         }
-        stringList.Add(agent.GetSessionID());
-        count = stringList.Count;
+        sessionIDs.Add(agent.GetSessionID());
+        count = sessionIDs.Count;
       }
       return count;
     }
@@ -103,11 +103,11 @@ namespace MInfraIS2Agents
       int count = 0;
       lock (AgentBaseStatic.mAgentTypeDict)
       {
-        List<string> stringList;
-        if (AgentBaseStatic.mMgmtTypeDict.TryGetValue(Type, out stringList))
+        List<string> sessionIDs;
+        if (AgentBaseStatic.mMgmtTypeDict.TryGetValue(Type, out sessionIDs))
         {
-          count = stringList.Count;
-          stringList.Remove(agent.GetSessionID());
+          count = sessionIDs.Count;
+          sessionIDs.Remove(agent.GetSessionID());
         }
       }
       return count;
@@ -131,28 +131,28 @@ namespace MInfraIS2Agents
           dictionary = AgentBaseStatic.mCallbackDict[key];
           if (dictionary.ContainsKey(callingAgent))
           {
-            CallbackEntry mycallbackInfo = dictionary[callingAgent];
+            CallbackEntry entry = dictionary[callingAgent];
             // This cast succeeds only because every entry under typeof(IContractCallback) was
             // created with a List<IContractCallback>.
-            List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
-            if (!mcallback.Contains(callback))
-              mcallback.Add(callback);
+            List<IContractCallback> callbacks = (List<IContractCallback>) entry.Callbacks;
+            if (!callbacks.Contains(callback))
+              callbacks.Add(callback);
           }
           else
           {
             List<IContractCallback> contractCallbackList = new List<IContractCallback>();
-            CallbackEntry mycallbackInfo = new CallbackEntry(contractCallbackList, callingAgent);
+            CallbackEntry entry = new CallbackEntry(contractCallbackList, callingAgent);
             contractCallbackList.Add(callback);
-            dictionary.Add(callingAgent, mycallbackInfo);
+            dictionary.Add(callingAgent, entry);
           }
         }
         else
         {
           List<IContractCallback> contractCallbackList = new List<IContractCallback>();
-          CallbackEntry mycallbackInfo = new CallbackEntry(contractCallbackList, callingAgent);
+          CallbackEntry entry = new CallbackEntry(contractCallbackList, callingAgent);
           contractCallbackList.Add(callback);
           dictionary = new Dictionary<object, CallbackEntry>();
-          dictionary.Add(callingAgent, mycallbackInfo);
+          dictionary.Add(callingAgent, entry);
           AgentBaseStatic.mCallbackDict.Add(key, dictionary);
         }
       }
@@ -173,11 +173,11 @@ namespace MInfraIS2Agents
           Dictionary<object, CallbackEntry> dictionary = AgentBaseStatic.mCallbackDict[key];
           if (dictionary.ContainsKey(callingAgent))
           {
-            CallbackEntry mycallbackInfo = dictionary[callingAgent];
-            List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
-            mcallback.Clear();
+            CallbackEntry entry = dictionary[callingAgent];
+            List<IContractCallback> callbacks = (List<IContractCallback>) entry.Callbacks;
+            callbacks.Clear();
             dictionary.Remove(callingAgent);
-            mycallbackInfo.Callbacks = null;
+            entry.Callbacks = null;
           }
         }
       }
@@ -198,8 +198,8 @@ namespace MInfraIS2Agents
           Dictionary<object, CallbackEntry> dictionary = AgentBaseStatic.mCallbackDict[typeof (IContractCallback)];
           if (dictionary.ContainsKey(callingAgent))
           {
-            List<IContractCallback> mcallback = (List<IContractCallback>) dictionary[callingAgent].Callbacks;
-            foreach (IContractCallback contractCallback in mcallback)
+            List<IContractCallback> callbacks = (List<IContractCallback>) dictionary[callingAgent].Callbacks;
+            foreach (IContractCallback contractCallback in callbacks)
               contractCallbackList.Add(contractCallback);
           }
         }
@@ -219,10 +219,10 @@ namespace MInfraIS2Agents
         if (AgentBaseStatic.mCallbackDict.ContainsKey(typeof (IContractCallback)))
         {
           contractCallbackList = new List<IContractCallback>();
-          foreach (CallbackEntry mycallbackInfo in AgentBaseStatic.mCallbackDict[typeof (IContractCallback)].Values)
+          foreach (CallbackEntry entry in AgentBaseStatic.mCallbackDict[typeof (IContractCallback)].Values)
           {
-            List<IContractCallback> mcallback = (List<IContractCallback>) mycallbackInfo.Callbacks;
-            foreach (IContractCallback contractCallback in mcallback)
+            List<IContractCallback> callbacks = (List<IContractCallback>) entry.Callbacks;
+            foreach (IContractCallback contractCallback in callbacks)
               contractCallbackList.Add(contractCallback);
           }
         }
@@ -290,26 +290,26 @@ namespace MInfraIS2Agents
       lock (AgentBaseStatic.mAgentTypeDict)
       {
         AgentBaseStatic.WriteLine("\nAgentTypes (" + AgentBaseStatic.mAgentTypeDict.Count.ToString() + ")\nMgmtTypes  (" + AgentBaseStatic.mMgmtTypeDict.Count.ToString() + ")");
-        int num1 = 0;
+        int typeNo = 0;
         foreach (KeyValuePair<AgentType, List<string>> keyValuePair in AgentBaseStatic.mAgentTypeDict)
         {
-          ++num1;
-          int num2 = 0;
-          foreach (string str in keyValuePair.Value)
+          ++typeNo;
+          int idNo = 0;
+          foreach (string sessionID in keyValuePair.Value)
           {
-            ++num2;
-            AgentBaseStatic.WriteLine("No: " + num1.ToString() + " \tSessionID (" + keyValuePair.Key.ToString() + ")-> No in Type: " + num2.ToString() + "\t" + str);
+            ++idNo;
+            AgentBaseStatic.WriteLine("No: " + typeNo.ToString() + " \tSessionID (" + keyValuePair.Key.ToString() + ")-> No in Type: " + idNo.ToString() + "\t" + sessionID);
           }
         }
-        int num3 = 0;
+        int mgmtTypeNo = 0;
         foreach (KeyValuePair<Type, List<string>> keyValuePair in AgentBaseStatic.mMgmtTypeDict)
         {
-          ++num3;
-          int num2 = 0;
-          foreach (string str in keyValuePair.Value)
+          ++mgmtTypeNo;
+          int idNo = 0;
+          foreach (string sessionID in keyValuePair.Value)
           {
-            ++num2;
-            AgentBaseStatic.WriteLine("No: " + num3.ToString() + " \tSessionID (" + keyValuePair.Key.ToString() + ")-> No in Type: " + num2.ToString() + "\t" + str);
+            ++idNo;
+            AgentBaseStatic.WriteLine("No: " + mgmtTypeNo.ToString() + " \tSessionID (" + keyValuePair.Key.ToString() + ")-> No in Type: " + idNo.ToString() + "\t" + sessionID);
           }
         }
       }

@@ -26,13 +26,13 @@ namespace MInfraIS2Agents
         /// the monitor again.
         /// </summary>
         volatile bool isUnlocked = false;
-        string objectGuidStr = string.Empty;
+        string objectKey = string.Empty;
         string callerStr;
 
         internal DBCMIOBLockObject2(string objectKey, string caller)
         {
             callerStr = caller;
-            this.objectGuidStr = objectKey;
+            this.objectKey = objectKey;
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace MInfraIS2Agents
         {
             if (!isUnlocked)
             {
-                DBCMIOBTransactions2<CMIOB>.ReleaseObject(objectGuidStr, callerStr);
+                DBCMIOBTransactions2<CMIOB>.ReleaseObject(objectKey, callerStr);
             }
             isUnlocked = true;
         }
@@ -75,9 +75,9 @@ namespace MInfraIS2Agents
         /// </summary>
         static private Dictionary<string, Object> dbo = new Dictionary<string, object>();
 
-        public static DBCMIOBLockObject2<CMIOB> LockTable(string objectGuid, string caller)
+        public static DBCMIOBLockObject2<CMIOB> LockTable(string objectKey, string caller)
         {
-            string objectGuidStr = objectGuid.ToString();
+            string objectKeyStr = objectKey.ToString();
 
             DBCMIOBLockObject2<CMIOB> dbLockObject = null;
             try
@@ -89,17 +89,17 @@ namespace MInfraIS2Agents
                 // Monitor.Enter never receives null.
                 lock (dbo)
                 {
-                    if (!dbo.ContainsKey(objectGuid))
+                    if (!dbo.ContainsKey(objectKey))
                     {
                         tempDbo = new object();
-                        dbo[objectGuid] = tempDbo;
+                        dbo[objectKey] = tempDbo;
                     }
                     else
                     {
-                        tempDbo = dbo[objectGuid];
+                        tempDbo = dbo[objectKey];
                         if (tempDbo == null)
                         {
-                            tempDbo = dbo[objectGuid] = new object();
+                            tempDbo = dbo[objectKey] = new object();
                         }
                     }
                 }
@@ -109,7 +109,7 @@ namespace MInfraIS2Agents
                 // not hold up locking or releasing other keys. The method returns null only when
                 // an exception was caught.
                 Monitor.Enter(tempDbo);
-                dbLockObject = new DBCMIOBLockObject2<CMIOB>(objectGuid, caller);
+                dbLockObject = new DBCMIOBLockObject2<CMIOB>(objectKey, caller);
             }
             catch (Exception e)
             {
@@ -118,7 +118,7 @@ namespace MInfraIS2Agents
             return dbLockObject;
         }
 
-        internal static void ReleaseObject(string objectGuid, string caller)
+        internal static void ReleaseObject(string objectKey, string caller)
         {
             try
             {
@@ -127,7 +127,7 @@ namespace MInfraIS2Agents
                 {
                     // The indexer throws KeyNotFoundException for a key never passed to LockTable;
                     // the catch below logs it and nothing is exited.
-                    tempDbo = DBCMIOBTransactions2<CMIOB>.dbo[objectGuid];
+                    tempDbo = DBCMIOBTransactions2<CMIOB>.dbo[objectKey];
                 }
 
                 if (tempDbo != null)

@@ -413,7 +413,7 @@ namespace MInfraIS2Agents.Scan
     /// </summary>
     protected bool ForceRefresh(int iTimeout)
     {
-      bool flag = false;
+      bool refreshed = false;
       if (Monitor.TryEnter(this.mStateLocker, iTimeout))
       {
         try
@@ -429,7 +429,7 @@ namespace MInfraIS2Agents.Scan
           else if (this.mForceRefreshMutex != null)
           {
             this.mForceRefreshMutex.Set();
-            flag = true;
+            refreshed = true;
           }
           else
           {
@@ -443,7 +443,7 @@ namespace MInfraIS2Agents.Scan
       }
       else
         this.Trace(ResourceBlob.GetString(1363));
-      return flag;
+      return refreshed;
     }
 
     protected virtual void OnDispose()
@@ -530,7 +530,7 @@ namespace MInfraIS2Agents.Scan
     /// "ScanningThreaddisk" and a null label gives "ScanningThread(null)". As a background thread
     /// it does not keep the process alive.
     /// </summary>
-    private void SetupAgentThread(P e)
+    private void SetupAgentThread(P startParams)
     {
       this.mThreadScanner = new T();
       this.mAbortMutex = new AutoResetEvent(false);
@@ -538,9 +538,9 @@ namespace MInfraIS2Agents.Scan
       this.mForceRefreshMutex = new AutoResetEvent(false);
       this.mThreadScanner.ScannerMessage += new GenericEventHandler<ThreadScannerBase.MessageEventArgs>(this.OnScannerFinished);
       this.mThreadAgent = new Thread(new ParameterizedThreadStart(this.mThreadScanner.ThreadMain));
-      this.mThreadAgent.Name = "ScanningThread" + (e.Label != null ? e.Label : "(null)");
+      this.mThreadAgent.Name = "ScanningThread" + (startParams.Label != null ? startParams.Label : "(null)");
       this.mThreadAgent.IsBackground = true;
-      this.mThreadAgent.Start(e);
+      this.mThreadAgent.Start(startParams);
     }
 
     /// <summary>
@@ -589,13 +589,13 @@ namespace MInfraIS2Agents.Scan
     /// </summary>
     private void CleanupAgentThread()
     {
-      bool flag = false;
+      bool finished = false;
       this.Trace("Cleanup entered!");
       if (this.mAbortMutex != null && this.mWorkFinishedMutex != null)
-        flag = WaitHandle.SignalAndWait(this.mAbortMutex, this.mWorkFinishedMutex, this.mainAgent.GetAbortTimeout(), false);
+        finished = WaitHandle.SignalAndWait(this.mAbortMutex, this.mWorkFinishedMutex, this.mainAgent.GetAbortTimeout(), false);
       else
         this.Trace("CleanupAgentThread: SignalAndWait mAbortMutex, mWorkFinishedMutex");
-      if (!flag)
+      if (!finished)
       {
         if (this.mAllowThreadAbortOnScanner)
         {
@@ -613,9 +613,9 @@ namespace MInfraIS2Agents.Scan
     /// one Elapsed about 5 seconds later. System.Timers.Timer rejects an interval of zero or less.
     /// The timer is armed before the scanner is signaled.
     /// </summary>
-    private void SetupAbortTimer(bool e)
+    private void SetupAbortTimer(bool start)
     {
-      if (e)
+      if (start)
       {
         int abortTimeout = this.mainAgent.GetAbortTimeout();
         this.mAbortTimer = new Timer(abortTimeout);

@@ -56,7 +56,7 @@ namespace MInfraIS2Agents.Scan
 
         internal event GenericEventHandler<MessageEventArgs> ScannerMessage;
 
-        void OnFinished(int num)
+        void OnFinished(int result)
         {
             // Copied to a local so an unsubscribe between the null check and the call cannot lead
             // to invoking null.
@@ -68,7 +68,7 @@ namespace MInfraIS2Agents.Scan
                     // BeginInvoke runs the handler on a thread pool thread, so the scanner thread
                     // ends without waiting. On .NET Framework it throws ArgumentException when
                     // more than one handler is attached; that is logged and no handler runs.
-                    finished.BeginInvoke(new MessageEventArgs(num), null, null);
+                    finished.BeginInvoke(new MessageEventArgs(result), null, null);
                 }
                 catch (ThreadAbortException)
                 {
