@@ -1006,16 +1006,15 @@ namespace MInfraIS2Agents
             // eType must match the runtime type of obj: each case uses an as-cast, and a mismatch
             // makes that cast null so the property read throws NullReferenceException instead of
             // the ArgumentException below.
-            String ret = null;
             Object key1 = null;
-            Object key2_1 = null;
-            // Each case fills key1 and, for two-part types, key2_1; a null reference-typed key
+            Object key2 = null;
+            // Each case fills key1 and, for two-part types, key2; a null reference-typed key
             // ends the method with ArgumentException before any text is built.
             switch ( eType )
             {
                 case CMIOBObjectType.CMIOBType_Adapter:
                     {
-                        // Adapters use DeviceID only, so key2_1 stays null.
+                        // Adapters use DeviceID only, so key2 stays null.
                         key1 = ( obj as CMIOB_Adapter ).DeviceID;
                         if ( key1 == null )
                         {
@@ -1028,14 +1027,14 @@ namespace MInfraIS2Agents
                         // Both key parts are required for IPMac; they are checked separately so
                         // the message tells which part was missing.
                         key1 = ( obj as CMIOB_IPMac ).MacAddress;
-                        key2_1 = ( obj as CMIOB_IPMac ).MACAddressNBUnitID;
+                        key2 = ( obj as CMIOB_IPMac ).MACAddressNBUnitID;
 
                         if ( key1 == null )
                         {
                             throw new ArgumentException( string.Format( "key given is not for this object: CMIOB_IPMac {0}", eType.ToString( ) ) );
                         }
 
-                        if ( key2_1 == null )
+                        if ( key2 == null )
                         {
                             throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_IPMac {0}", eType.ToString( ) ) );
                         }
@@ -1079,14 +1078,14 @@ namespace MInfraIS2Agents
                             case ConnectionType.ConType_RasEntry:
                                 // key2 is the ToString text of RASGuidEntry_Key, computed here
                                 // before the general formatting at the end.
-                                key2_1 = ( obj as CMIOB_Connection ).RASGuidEntry_Key.ToString( );
+                                key2 = ( obj as CMIOB_Connection ).RASGuidEntry_Key.ToString( );
                                 break;
                             // This branch and the mobile and USB modem branches all take key2 from
                             // RtrSerialnumber_Key. Connections of different types with the same
                             // serial number still get different key text through their key1 part.
                             case ConnectionType.ConType_TR064Fritzbox:
-                                key2_1 = ( obj as CMIOB_Connection ).RtrSerialnumber_Key;
-                                if ( key2_1 == null )
+                                key2 = ( obj as CMIOB_Connection ).RtrSerialnumber_Key;
+                                if ( key2 == null )
                                 {
                                     throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_Connection {0}", eType.ToString( ) ) );
                                 }
@@ -1095,22 +1094,22 @@ namespace MInfraIS2Agents
                                 // Wireless connections join the BSSID text and WLANorRtrDeviceID
                                 // with an underscore, so the final key has three parts, such as
                                 // "ConType_WirelessIPProtocoll_<bssid>_dev1".
-                                key2_1 = string.Format( "{0}_{1}", ( obj as CMIOB_Connection ).WLANBSSID_Key.ToString( ), ( obj as CMIOB_Connection ).WLANorRtrDeviceID );
-                                if ( key2_1 == null )
+                                key2 = string.Format( "{0}_{1}", ( obj as CMIOB_Connection ).WLANBSSID_Key.ToString( ), ( obj as CMIOB_Connection ).WLANorRtrDeviceID );
+                                if ( key2 == null )
                                 {
                                     throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_Connection {0}", eType.ToString( ) ) );
                                 }
                                 break;
                             case ConnectionType.ConType_MobileIPProtocoll:
-                                key2_1 = ( obj as CMIOB_Connection ).RtrSerialnumber_Key;
-                                if ( key2_1 == null )
+                                key2 = ( obj as CMIOB_Connection ).RtrSerialnumber_Key;
+                                if ( key2 == null )
                                 {
                                     throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_Connection {0}", eType.ToString( ) ) );
                                 }
                                 break;
                             case ConnectionType.ConType_USBModem:
-                                key2_1 = ( obj as CMIOB_Connection ).RtrSerialnumber_Key;
-                                if ( key2_1 == null )
+                                key2 = ( obj as CMIOB_Connection ).RtrSerialnumber_Key;
+                                if ( key2 == null )
                                 {
                                     throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_Connection {0}", eType.ToString( ) ) );
                                 }
@@ -1119,7 +1118,7 @@ namespace MInfraIS2Agents
                             // bare underscore and every connection of that type produces the same
                             // key text.
                             default:
-                                key2_1 = null;
+                                key2 = null;
                                 break;
                         }
                     }
@@ -1145,8 +1144,8 @@ namespace MInfraIS2Agents
                         {
                             throw new ArgumentException( string.Format( "key given is not for this object: CMIOB_WLanBssid {0}", eType.ToString( ) ) );
                         }
-                        key2_1 = ( obj as CMIOB_WLanBssid ).DeviceID;
-                        if ( key2_1 == null )
+                        key2 = ( obj as CMIOB_WLanBssid ).DeviceID;
+                        if ( key2 == null )
                         {
                             throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_WLanBssid {0}", eType.ToString( ) ) );
                         }
@@ -1163,8 +1162,8 @@ namespace MInfraIS2Agents
                             throw new ArgumentException( string.Format( "key given is not for this object: CMIOB_WLanProfile {0}", eType.ToString( ) ) );
                         }
 
-                        key2_1 = ( obj as CMIOB_WLanProfile ).DeviceID;
-                        if ( key2_1 == null )
+                        key2 = ( obj as CMIOB_WLanProfile ).DeviceID;
+                        if ( key2 == null )
                         {
                             throw new ArgumentException( string.Format( "key2 given is not for this object: CMIOB_WLanProfile {0}", eType.ToString( ) ) );
                         }
@@ -1209,9 +1208,7 @@ namespace MInfraIS2Agents
             // DeviceID "dev1" gives "dev1_", while IPMac gives
             // "<MacAddress>_<MACAddressNBUnitID>". key1 cannot be null here, because each case
             // rejected a null key1 and the default case threw.
-            ret = string.Format( "{0}_{1}", key1.ToString( ), ( key2_1 == null ) ? ( ( object )key2_1 ) : key2_1.ToString( ) );
-
-            return ret;
+            return string.Format( "{0}_{1}", key1.ToString( ), ( key2 == null ) ? ( ( object )key2 ) : key2.ToString( ) );
         }
 
         /// <summary>
