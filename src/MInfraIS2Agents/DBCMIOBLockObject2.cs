@@ -77,6 +77,7 @@ namespace MInfraIS2Agents
 
         public static DBCMIOBLockObject2<CMIOB> LockTable(string objectKey, string caller)
         {
+            // Read before the try, so a null key throws to the caller instead of being logged.
             string objectKeyStr = objectKey.ToString();
 
             DBCMIOBLockObject2<CMIOB> dbLockObject = null;
